@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
-namespace MinoTia.aFine.Utils
+namespace MinoTia.aFine.Utils.Controls
 {
     /// <summary>
     /// Fixed-size window that opens centred on the screen.

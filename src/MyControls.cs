@@ -3,7 +3,7 @@
  */
 using System.Windows.Controls;
 
-namespace MinoTia.aFine.Utils
+namespace MinoTia.aFine.Utils.Controls
 {
     /// <summary>
     /// Class that contains some of the controls that are used in main application prototype.

@@ -13,6 +13,7 @@ using System.Reflection;
 using System.IO;
 using System.Xml;
 using MinoTia.DocumentManagement;
+using File = System.IO.File;
 
 
 namespace MinoTia.aFine.Utils
@@ -51,7 +52,7 @@ namespace MinoTia.aFine.Utils
 
         /// <summary>
         /// Builds the path by plain concatenation onto the folder of the assembly that contains
-        /// this code, keeping its trailing backslash, without normalizing; with the assembly at
+        /// this code, keeping its trailing directory separator, without normalizing; with the assembly at
         /// C:\app\x.dll, "data\a.xml" becomes C:\app\data\a.xml.
         /// </summary>
         public static string GetAbsolutePath(string relativePath)
@@ -61,7 +62,7 @@ namespace MinoTia.aFine.Utils
                 return null;
             }
            string path = Assembly.GetExecutingAssembly().Location;
-           string tmpPath = path.Substring(0, path.LastIndexOf('\\') +1);
+           string tmpPath = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar) +1);
            string newPath = tmpPath + relativePath;
            return newPath;
         }
