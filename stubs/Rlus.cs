@@ -5,6 +5,8 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml.Serialization;
@@ -224,26 +226,46 @@ namespace RLUS.Proxy
         {
         }
 
-        public string CreateResource(Resource resource) { return Channel.CreateResource(resource); }
+        public string CreateResource(Resource resource) { return Call(c => c.CreateResource(resource)); }
 
-        public string UpdateResource(Resource resource) { return Channel.UpdateResource(resource); }
+        public string UpdateResource(Resource resource) { return Call(c => c.UpdateResource(resource)); }
 
-        public string DeleteResource(string resourceId) { return Channel.DeleteResource(resourceId); }
+        public string DeleteResource(string resourceId) { return Call(c => c.DeleteResource(resourceId)); }
 
-        public RegistryEntryList GetResourceVersions(string resourceId) { return Channel.GetResourceVersions(resourceId); }
+        public RegistryEntryList GetResourceVersions(string resourceId) { return Call(c => c.GetResourceVersions(resourceId)); }
 
         public RegistryEntry GetLatestVersion(string resourceId, string targetResourceDefinition)
         {
-            return Channel.GetLatestVersion(resourceId, targetResourceDefinition);
+            return Call(c => c.GetLatestVersion(resourceId, targetResourceDefinition));
         }
 
-        public RegistryEntryList LocateResourceByParam(LocateResource query) { return Channel.LocateResourceByParam(query); }
+        public RegistryEntryList LocateResourceByParam(LocateResource query) { return Call(c => c.LocateResourceByParam(query)); }
 
-        public byte[] RetrieveResource(string resourceId) { return Channel.RetrieveResource(resourceId); }
+        public byte[] RetrieveResource(string resourceId) { return Call(c => c.RetrieveResource(resourceId)); }
 
         public string RetrieveResourceByParam(string resourceSemantic, string querySemantic, string query)
         {
-            return Channel.RetrieveResourceByParam(resourceSemantic, querySemantic, query);
+            return Call(c => c.RetrieveResourceByParam(resourceSemantic, querySemantic, query));
+        }
+
+        /// <summary>
+        /// Mono's WCF lets a transport failure through as a WebException or IOException; it reaches
+        /// the caller as a CommunicationException, as it does from WCF on .NET Framework.
+        /// </summary>
+        private T Call<T>(Func<IRLUSRuntime, T> call)
+        {
+            try
+            {
+                return call(Channel);
+            }
+            catch (WebException ex)
+            {
+                throw new CommunicationException(ex.Message, ex);
+            }
+            catch (IOException ex)
+            {
+                throw new CommunicationException(ex.Message, ex);
+            }
         }
     }
 }
