@@ -44,7 +44,7 @@ namespace RLUS.Service
         public static ServiceHost Open(Uri address)
         {
             ServiceHost host = new ServiceHost(new RlusRuntimeService(), address);
-            host.AddServiceEndpoint(typeof(IRLUSRuntime), new BasicHttpBinding(), "");
+            host.AddServiceEndpoint(typeof(IRLUSRuntime), new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, "");
             host.Open();
             return host;
         }
