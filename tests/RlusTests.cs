@@ -96,7 +96,7 @@ namespace MinoTia.aFine.Utils.Tests
             root.OwnerType = RecordTargetType.Patient;
             Assert.Equal("Chart", Assert.Single(agent.GetFolders(context, root)).Properties["title"]);
 
-            List<IFile> files = agent.GetFiles(context, (IFolder)sub, "TEMPLATE");
+            List<IFile> files = agent.GetFiles(context, sub, "TEMPLATE");
             Assert.Equal(2, files.Count);
             IFile form = files.Find(f => f.Id == _form), simp = files.Find(f => f.Id == _simp);
             Assert.IsType<Template>(form);
