@@ -172,10 +172,10 @@ namespace RLUS.Service
             {
                 return values.Count == 0;
             }
+            ParticipantQuery participant = query as ParticipantQuery;
             foreach (object value in values)
             {
                 II id = value as II;
-                ParticipantQuery participant = query as ParticipantQuery;
                 if ((query is GUIDQuery && Equals(value, ((GUIDQuery)query).Value))
                     || (query is CSQuery && Equals(value, ((CSQuery)query).code))
                     || (participant != null && id != null && id.root == participant.Item.root && id.extension == participant.Item.extension))
