@@ -107,6 +107,8 @@ namespace MinoTia.aFine.Utils
                 bmpWarning = new BitmapImage();
                 bmpWarning.BeginInit();
                 bmpWarning.StreamSource = ums;
+                // Decoded now, since the stream is closed below.
+                bmpWarning.CacheOption = BitmapCacheOption.OnLoad;
                 bmpWarning.EndInit();
 
                 // 解放する

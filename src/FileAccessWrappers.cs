@@ -167,13 +167,13 @@ namespace MinoTia.aFine.Utils {
 
       // Reads a non-public field by reflection to find the store's location on disk. If the field
       // is absent or null, the path is returned unchanged.
-      FieldInfo _fi = _store.GetType().GetField("m_RootDir", BindingFlags.NonPublic | BindingFlags.Instance);
+      FieldInfo _fi = Store.GetType().GetField("m_RootDir", BindingFlags.NonPublic | BindingFlags.Instance);
 
       String _ret = path;
 
       if (_fi != null) {
 
-        Object _rootDir = _fi.GetValue(_store);
+        Object _rootDir = _fi.GetValue(Store);
 
         if (_rootDir != null) {
 

@@ -191,9 +191,9 @@ namespace MinoTia.aFine.Utils
         }
 
         /// <summary>
-        /// Remembers the directory part of the selected item's path, so selecting a file or folder
-        /// stores its parent. A file's whole content is read on every selection. Disks and folders
-        /// are reported with null data.
+        /// Remembers the selected disk or folder, or the folder of the selected file. A file's whole
+        /// content is read on every selection. Disks, folders and files that cannot be read are
+        /// reported with null data.
         /// </summary>
         private void foldersTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
@@ -202,14 +202,21 @@ namespace MinoTia.aFine.Utils
             string fileType = TreeViewItemProps.GetFileType((DependencyObject)item);
             if (_rememberLastFolder)
             {
-                _lastFolder = Path.GetDirectoryName((_foldersTree.SelectedItem as TreeViewItem).Tag.ToString());
+                string path = (_foldersTree.SelectedItem as TreeViewItem).Tag.ToString();
+                _lastFolder = fileType == TreeViewItemProps.FILE ? Path.GetDirectoryName(path) : path;
             }
 
             byte[] dataSelectedTreeViewItem = null;
             if (fileType == TreeViewItemProps.FILE)
             {
                 string s = ((TreeViewItem)item).Tag.ToString();
-                dataSelectedTreeViewItem = FileServiceAgent.GetFileData(s);
+                try
+                {
+                    dataSelectedTreeViewItem = FileServiceAgent.GetFileData(s);
+                }
+                catch (Exception)
+                {
+                }
             }
 
             if (FoldersTreeItemChanged != null)

@@ -47,6 +47,10 @@ namespace MinoTia.aFine.Utils
 		/// </summary>
 		private void InitializeProxy(CommunicationException ex)
 		{
+			if (_proxy != null)
+			{
+				_proxy.Abort();
+			}
 			if (binding != null && address != null)
 			{
 				this._proxy = new RLUSRuntimeProxy(binding, address);
