@@ -99,7 +99,7 @@ namespace MinoTia.aFine.Utils
             if (bmpWarning == null)
             {
                 var stream = Application.GetResourceStream(new Uri("aFine.Utils;component/Controls/Resources/warning_64.png", UriKind.Relative));
-                var ums = ((System.IO.UnmanagedMemoryStream) (stream.Stream));
+                var ums = stream.Stream;
 
                 // 位置を戻す
                 ums.Position = 0;

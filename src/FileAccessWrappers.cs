@@ -50,7 +50,7 @@ namespace MinoTia.aFine.Utils {
     public Boolean IsReadOnly(String filePath) {
       FileAttributes _flags = File.GetAttributes(filePath);
 
-      return (((Int32)_flags & (Int32)FileAttributes.ReadOnly) == (Int32)FileAttributes.ReadOnly);
+      return ((_flags & FileAttributes.ReadOnly) == FileAttributes.ReadOnly);
 
     }
 
