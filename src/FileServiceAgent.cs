@@ -44,7 +44,7 @@ namespace MinoTia.aFine.Utils
             Dictionary<string, string> dirs = new Dictionary<string, string>();
             foreach (string subdir in Directory.GetDirectories(folderFullName))
             {
-                dirs.Add(subdir, new DirectoryInfo(@subdir).Name);
+                dirs.Add(subdir, new DirectoryInfo(subdir).Name);
             }
             return dirs;
         }
@@ -54,7 +54,7 @@ namespace MinoTia.aFine.Utils
             Dictionary<string, string> files = new Dictionary<string, string>();
             foreach (string file in Directory.GetFiles(folderFullName,searchPattern))
             {
-                files.Add(file, new FileInfo(@file).Name);
+                files.Add(file, new FileInfo(file).Name);
             }
             return files;
         }

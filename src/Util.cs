@@ -76,7 +76,7 @@ namespace MinoTia.aFine.Utils
         {
             byte[] buf = new byte[4096];
             int len = 0;
-            while ((len = source.Read(buf, 0, 4096)) > 0)
+            while ((len = source.Read(buf, 0, buf.Length)) > 0)
             {
                 target.Write(buf, 0, len);
             }
@@ -254,8 +254,8 @@ namespace MinoTia.aFine.Utils
 
             // write the content back to the file
             if (!string.IsNullOrEmpty(output))
-                using (var output0 = new StreamWriter(assemblyInfoFile, false))
-                    output0.Write(output);
+                using (var outputFileWriter = new StreamWriter(assemblyInfoFile, false))
+                    outputFileWriter.Write(output);
             // By now the file has been rewritten whenever it had content, left unchanged if
             // nothing matched; a missing file returned empty earlier and nothing was created.
             return rez;
